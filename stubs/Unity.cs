@@ -50,7 +50,7 @@ namespace UnityEngine
     public static class Input
     {
         internal static KeyCode _key;
-        internal static int _button;
+        internal static int _button = -1;
         public static bool GetKeyDown(KeyCode key) => key == _key;
         public static bool GetMouseButtonDown(int button) => button == _button;
     }
