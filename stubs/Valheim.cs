@@ -28,7 +28,7 @@ public static class ZInput
 
 public class Minimap : MonoBehaviour
 {
-    public enum MapMode { None, Small, Large }
+    public enum MapMode { Small, Large }
     public class PinData { public Vector3 m_pos; }
 
     public static Minimap instance;
