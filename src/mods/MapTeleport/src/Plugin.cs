@@ -7,8 +7,8 @@ using UnityEngine;
 namespace Elrivia.MapTeleport
 {
     // Hooks the map's remove-pin click. When there is no pin under the cursor
-    // and the local player may use admin powers, a Elrivia-flavoured teleport
-    // card opens at the clicked point (menu.cs).
+    // and the local player may use admin powers, an Elrivia-flavoured teleport
+    // card opens at the clicked point (Menu.cs).
     [HarmonyPatch(typeof(Minimap), nameof(Minimap.RemovePinUnderPointer))]
     internal static class RightClick
     {
@@ -24,7 +24,7 @@ namespace Elrivia.MapTeleport
     }
 
     [BepInPlugin(Guid, "MapTeleport", "1.2.0")]
-    // A Elrivia suite plugin: optional companion. Elrivia.UI is looked up at
+    // An Elrivia suite plugin: optional companion. Elrivia.UI is looked up at
     // runtime (ElriviaLook); without it the card is vanilla.
     [BepInDependency("elrivia.ui", BepInDependency.DependencyFlags.SoftDependency)]
     public class Plugin : BaseUnityPlugin
