@@ -61,7 +61,7 @@ namespace Elrivia.MapTeleport
     // loaded (at most 30 s), then sets them onto the solid ground there.
     internal static class Instant
     {
-        static Player _p;
+        static Player _player;
         static Vector3 _at;
         static float _until;
         static readonly AccessTools.FieldRef<Character, float> MaxAir
@@ -70,7 +70,7 @@ namespace Elrivia.MapTeleport
         internal static void Go(Player p, Vector3 dest)
         {
             if (p.IsTeleporting()) return; // already teleporting: leave it alone
-            _p = p;
+            _player = p;
             _at = dest;
             _until = Time.time + 30f;
             Hold();
@@ -78,28 +78,28 @@ namespace Elrivia.MapTeleport
 
         static void Hold()
         {
-            _p.transform.position = _at;
-            Rigidbody r = _p.GetComponent<Rigidbody>();
+            _player.transform.position = _at;
+            Rigidbody r = _player.GetComponent<Rigidbody>();
             if (r != null) { r.position = _at; r.velocity = Vector3.zero; }
-            MaxAir(_p) = _at.y; // keeps fall damage off
+            MaxAir(_player) = _at.y; // keeps fall damage off
         }
 
         internal static void Tick()
         {
-            if (_p == null) return;
-            if (_p != Player.m_localPlayer || _p.IsDead()) { _p = null; return; }
+            if (_player == null) return;
+            if (_player != Player.m_localPlayer || _player.IsDead()) { _player = null; return; }
             if (ZNetScene.instance == null || !ZNetScene.instance.IsAreaReady(_at))
             {
                 if (Time.time < _until) { Hold(); return; }
                 Log.Warn("teleport: the area didn't load in 30 s; left you at the spot");
-                _p = null;
+                _player = null;
                 return;
             }
             // Area ready → the ground under the target is real: lift direct onto it.
             if (ZoneSystem.instance != null && ZoneSystem.instance.GetSolidHeight(_at, out float ground, 1000))
                 _at.y = Mathf.Max(ground, ZoneSystem.instance.m_waterLevel) + 0.5f;
             Hold();
-            _p = null;
+            _player = null;
         }
     }
 }
